@@ -8,7 +8,7 @@ public interface IDevice
     Handle Handle { get; }
 
     bool IsSupported();
-    (string, string) GetSerialAndProduct();
+    (string serial, string product) GetSerialAndProduct();
     TimeSpan GetUsageTime();
     string GetFirmwareVersion(ushort deviceType = 0x100);
     void FactoryReset();
