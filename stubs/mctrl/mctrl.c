@@ -221,10 +221,10 @@ uint32_t EmGetFeatureArray(void *h, uint16_t page, uint16_t id, uint8_t *data, u
         data[0] = u->id_addition;
         return EM_OK;
     case 0xFF150003:
-        data[0] = (uint8_t)(u->check_request[0] << 4);
+        data[0] = u->check_request[0];
         data[1] = u->check_request[1];
         for (unsigned i = 0; i < 16; i++) {
-            data[2 + i] = (uint8_t)anc_present(data[0] | i, data[1]);
+            data[2 + i] = (uint8_t)anc_present((uint8_t)(data[0] + i), data[1]);
         }
         return EM_OK;
     case 0xFF150004:

@@ -276,7 +276,7 @@ public class Device : IDevice
         try
         {
             var data = new byte[18];
-            data[0] = (byte)(TargetDID >> 4 & 0x0F);
+            data[0] = TargetDID;
             data[1] = TargetSDID;
 
             // The request is sent first, then the reply to it is read back and parsed.
