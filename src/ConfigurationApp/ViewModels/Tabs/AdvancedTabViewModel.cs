@@ -29,6 +29,11 @@ public partial class AdvancedTabViewModel : ObservableObject
     /// finally block of SignalCheck rebuilds them once at the end.
     /// </summary>
     private bool _suppressDidOptionUpdate;
+    /// <summary>
+    /// While a chosen option is written back to EditData, its DID and SDID edits don't rebuild
+    /// DidSelectOptions, so a half-written pair can't reselect another option.
+    /// </summary>
+    private bool _writingSelectedDidOption;
 
     public EditData EditData => _editData;
 
@@ -81,7 +86,7 @@ public partial class AdvancedTabViewModel : ObservableObject
     private void OnEditDataChanged(object? sender, PropertyChangedEventArgs e)
     {
         // Only DID/SDID edits can change which option is selected.
-        if (e.PropertyName is nameof(EditData.Did) or nameof(EditData.Sdid))
+        if (!_writingSelectedDidOption && e.PropertyName is nameof(EditData.Did) or nameof(EditData.Sdid))
         {
             UpdateDidSelectOptions();
         }
@@ -226,8 +231,10 @@ public partial class AdvancedTabViewModel : ObservableObject
         var parts = value.Split('/');
         if (parts.Length == 2)
         {
+            _writingSelectedDidOption = true;
             _editData.Did = parts[0].Trim();
             _editData.Sdid = parts[1].Trim();
+            _writingSelectedDidOption = false;
         }
     }
 }
