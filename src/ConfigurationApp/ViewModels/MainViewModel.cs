@@ -244,6 +244,7 @@ public partial class MainViewModel : ObservableObject, IDisposable
             // check below tells whether it worked.
             await Reconnect();
             
+            bool written = false;
             if (DeviceInfo.IsConnected)
             {
                 string serialNumber = DeviceInfo.SerialNumber;
@@ -255,12 +256,15 @@ public partial class MainViewModel : ObservableObject, IDisposable
                 byte didByte = EditData.GetDidByte();
                 byte sdidByte = EditData.GetSdidByte();
                 
-                await _deviceService.WriteAncDataAsync(didByte, sdidByte, serialNumber, string.Empty);
+                written = await _deviceService.WriteAncDataAsync(didByte, sdidByte, serialNumber, string.Empty);
             }
             
-            // This success message also appears when the reconnect failed and the ancillary data
-            // was not written.
-            await _dialogService.ShowInfoAsync("Success", "Device has been reset to factory settings.");
+            // Success is shown only when the device came back and its ancillary data was written; a
+            // failed reconnect has already shown its own error.
+            if (written)
+            {
+                await _dialogService.ShowInfoAsync("Success", "Device has been reset to factory settings.");
+            }
         }
         catch (Exception)
         {
