@@ -146,7 +146,7 @@ public class Device : IDevice
     /// <param name="deviceType"></param>
     /// <returns>ファームウェアバージョン</returns>
     /// <exception cref="MctrlException"></exception>
-    public string GetFirmwareVersion(ushort deviceType = 0x0100)
+    public string GetFirmwareVersion(ushort deviceType = FirmwareVersionKind.Main)
     {
         byte[] data;
 

@@ -10,7 +10,7 @@ public interface IDevice
     bool IsSupported();
     (string serial, string product) GetSerialAndProduct();
     TimeSpan GetUsageTime();
-    string GetFirmwareVersion(ushort deviceType = 0x100);
+    string GetFirmwareVersion(ushort deviceType = FirmwareVersionKind.Main);
     void FactoryReset();
     SdiAncDidData GetSdiAncDidData();
     void SetSdiAncDidData(SdiAncDidData data);

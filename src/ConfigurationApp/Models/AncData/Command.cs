@@ -36,15 +36,14 @@ public abstract record Command {
     /// the payload fails their checks.
     /// </summary>
     public static Command Parse(byte id, byte[] data) {
-        var command = id switch {
-            1 => MagicWordCommand.FromBytes(data),
-            2 => VersionCommand.FromBytes(data),
-            3 => ProductNameCommand.FromBytes(data),
-            4 => SerialNumberCommand.FromBytes(data),
-            16 => DeviceIdCommand.FromBytes(data),
-            17 => DeviceNameCommand.FromBytes(data),
-            _ => new UnknownCommand(id, data) as Command
+        return id switch {
+            (byte)CommandId.MagicWord => MagicWordCommand.FromBytes(data),
+            (byte)CommandId.Version => VersionCommand.FromBytes(data),
+            (byte)CommandId.ProductName => ProductNameCommand.FromBytes(data),
+            (byte)CommandId.SerialNumber => SerialNumberCommand.FromBytes(data),
+            (byte)CommandId.DeviceId => DeviceIdCommand.FromBytes(data),
+            (byte)CommandId.DeviceName => DeviceNameCommand.FromBytes(data),
+            _ => new UnknownCommand(id, data)
         };
-        return command;
     }
 }

@@ -8,7 +8,7 @@ namespace ConfigurationApp.Models.AncData;
 public record DeviceIdCommand : Command {
     public string DeviceId { get; }
     
-    public override byte Id => 16;
+    public override byte Id => (byte)CommandId.DeviceId;
     public override IReadOnlyList<byte> Data => Encoding.ASCII.GetBytes(DeviceId);
 
     /// <summary>

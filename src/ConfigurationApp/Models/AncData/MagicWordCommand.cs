@@ -5,7 +5,7 @@ namespace ConfigurationApp.Models.AncData;
 public record MagicWordCommand : Command {
     public static MagicWordCommand Default { get; } = new();
 
-    public override byte Id => 1;
+    public override byte Id => (byte)CommandId.MagicWord;
     public override IReadOnlyList<byte> Data => MagicWordData;
 
     private static readonly byte[] MagicWordData = "E-AUXTAG"u8.ToArray();

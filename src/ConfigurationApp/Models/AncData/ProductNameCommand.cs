@@ -8,7 +8,7 @@ namespace ConfigurationApp.Models.AncData;
 public record ProductNameCommand : Command {
     public string ProductName { get; }
     
-    public override byte Id => 3;
+    public override byte Id => (byte)CommandId.ProductName;
     public override IReadOnlyList<byte> Data => Encoding.ASCII.GetBytes(ProductName);
 
     /// <summary>

@@ -8,7 +8,7 @@ namespace ConfigurationApp.Models.AncData;
 public record SerialNumberCommand : Command {
     public string Serial { get; }
     
-    public override byte Id => 4;
+    public override byte Id => (byte)CommandId.SerialNumber;
     public override IReadOnlyList<byte> Data => Encoding.ASCII.GetBytes(Serial);
 
     /// <summary>

@@ -9,7 +9,7 @@ public record VersionCommand : Command {
     public static VersionCommand Default { get; } = new("0001");
     
     public string Version { get; }
-    public override byte Id => 2;
+    public override byte Id => (byte)CommandId.Version;
     public override IReadOnlyList<byte> Data => Encoding.ASCII.GetBytes(Version);
 
     /// <summary>
