@@ -234,10 +234,10 @@ namespace ConfigurationApp.Services
                 {
                     try
                     {
-                        // The check covers 16 consecutive DIDs starting at 80 (0x50h), so 50h
-                        // through 5Fh, all with SDID 252 (FCh).
-                        byte initialDid = 80;
-                        byte sdid = 252;
+                        // The check covers 16 consecutive DIDs starting at 50h, so 50h through
+                        // 5Fh, all with SDID FCh.
+                        byte initialDid = 0x50;
+                        byte sdid = 0xFC;
 
                         SdiCurrentAncCheckData result = _currentDevice.CheckSdiCurrentAnc(initialDid, sdid);
 
@@ -268,7 +268,7 @@ namespace ConfigurationApp.Services
                                 signalCheckDataList.Add(new SignalCheckData
                                 {
                                     DidSdid = didSdid,
-                                    Data = (int)usage
+                                    Data = usage
                                 });
                             }
                         }
@@ -426,7 +426,7 @@ namespace ConfigurationApp.Services
 
             // The serial number is read from the unit again on every write instead of using the
             // value cached at connect time.
-            var serial = _currentDevice.GetSerialAndProduct().Item1;
+            var serial = _currentDevice.GetSerialAndProduct().serial;
             commands.Add(new SerialNumberCommand(serial));
 
             commands.Add(new DeviceIdCommand(deviceId));

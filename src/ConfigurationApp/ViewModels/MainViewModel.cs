@@ -105,9 +105,9 @@ public partial class MainViewModel : ObservableObject, IDisposable
         DeviceInfo.Sdid = source.Sdid;
         
         DeviceInfo.SignalCheckData.Clear();
-        // Adds 16 rows, for 0x50 through 0x5F; for example, 80 is formatted as "50h / FCh". Each
+        // Adds 16 rows, for 0x50 through 0x5F; for example, 0x50 is formatted as "50h / FCh". Each
         // row starts with no value.
-        for (int i = 80; i <= 95; i++)
+        for (int i = 0x50; i <= 0x5F; i++)
         {
             string title = $"{i:X2}h / FCh";
             DeviceInfo.SignalCheckData.Add(new Models.SignalCheck.SignalCheckData(title, null));
