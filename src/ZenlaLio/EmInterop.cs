@@ -97,12 +97,12 @@ namespace ZenlaLio
             // Reinterpreting as a signed int makes every code with the top bit set negative, so
             // 0x80000001 and above count as failures while 0x00000001 to 0x00000202 count as
             // success.
-            return (int)(uint)value >= 0;
+            return (int)value >= 0;
         }
         public static bool IsFailed(this EmError value)
         {
             // Always the exact opposite of IsSucceeded for the same value.
-            return (int)(uint)value < 0;
+            return (int)value < 0;
         }
     }
     public interface IELogger

@@ -129,10 +129,10 @@ namespace ConfigurationApp.Models
             if (string.IsNullOrEmpty(value))
                 return ValidationResult.Success!;
             
-            var textInfo = new System.Globalization.StringInfo(value!);
+            var stringInfo = new System.Globalization.StringInfo(value!);
             // The length is counted in text elements, so a combined emoji counts as one. The UTF-8
             // limit of 80 bytes is checked on its own as well.
-            if (textInfo.LengthInTextElements > 20)
+            if (stringInfo.LengthInTextElements > 20)
                 return new ValidationResult("Name must not exceed 20 characters.");
             
             if (System.Text.Encoding.UTF8.GetByteCount(value!) > 80)

@@ -388,9 +388,7 @@ public class Device : IDevice
             minutes = maxMinutes;
         }
 
-        var timeSpan = TimeSpan.FromHours(hours) + TimeSpan.FromMinutes(minutes);
-
-        return timeSpan;
+        return TimeSpan.FromHours(hours) + TimeSpan.FromMinutes(minutes);
     }
 
     /// <summary>
@@ -420,10 +418,8 @@ public class Device : IDevice
         var deviceType = reader.ReadUInt16();
 
         var versionBytes = reader.ReadBytes(16);
-        var version = encoding.GetString(versionBytes)
-                              .TrimEnd('\0', ' ');
-
-        return version;
+        return encoding.GetString(versionBytes)
+                       .TrimEnd('\0', ' ');
     }
 
     /// <summary>

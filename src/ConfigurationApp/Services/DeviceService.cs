@@ -171,7 +171,7 @@ namespace ConfigurationApp.Services
 
                     // DID and SDID are formatted as two hex digits plus "h", for example 0x5F
                     // becomes "5Fh". This matches the suffix that EditData strips before parsing.
-                    var deviceInfo = new DeviceInfo
+                    return new DeviceInfo
                     {
                         ProductName = selectedDevice.ProductName,
                         SerialNumber = selectedDevice.SerialNumber,
@@ -185,8 +185,6 @@ namespace ConfigurationApp.Services
                         Did = $"{did:X2}h",
                         Sdid = $"{sdid:X2}h"
                     };
-
-                    return deviceInfo;
                 }
                 catch (MctrlException)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -89,7 +88,7 @@ public class Mctrl : IMctrl
         }
 
         ThrowIfError(handle, usage, NativeMethods.EmSetFeatureArray(handle.Value,
-            usage.Page, usage.ID, data, (uint)data.Count()));
+            usage.Page, usage.ID, data, (uint)data.Length));
     }
 
     /// <summary>

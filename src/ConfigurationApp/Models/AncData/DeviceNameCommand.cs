@@ -41,9 +41,7 @@ namespace ConfigurationApp.Models.AncData
         /// </summary>
         internal static DeviceNameCommand FromBytes(byte[] data)
         {
-            var productName = Encoding.UTF8.GetString(data);
-
-            return new DeviceNameCommand(productName);
+            return new DeviceNameCommand(Encoding.UTF8.GetString(data));
         }
 
         public override string ToString()

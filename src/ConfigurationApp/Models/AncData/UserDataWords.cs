@@ -47,9 +47,7 @@ namespace ConfigurationApp.Models.AncData
                 buffer.AddRange(command.GetBytes());
             }
 
-            var ret = buffer.ToArray();
-
-            return ret;
+            return buffer.ToArray();
         }
 
         public override string ToString()
@@ -71,7 +69,7 @@ namespace ConfigurationApp.Models.AncData
             // overflowing the stack.
             System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
             builder.Append("Commands = ");
-            builder.Append((object)(this.Commands));
+            builder.Append(this.Commands);
             return true;
         }
 

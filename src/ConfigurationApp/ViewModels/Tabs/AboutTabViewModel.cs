@@ -7,7 +7,7 @@ public class AboutTabViewModel : ObservableObject
 {
     private readonly Models.Device.DeviceInfo _deviceInfo;
 
-    public ConfigurationApp.Models.Device.DeviceInfo DeviceInfo => _deviceInfo;
+    public Models.Device.DeviceInfo DeviceInfo => _deviceInfo;
 
     public string ApplicationVersion { get; }
     public string Copyright { get; }
@@ -17,14 +17,14 @@ public class AboutTabViewModel : ObservableObject
     {
         _deviceInfo = deviceInfo;
         
-        var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-        var product = assembly.GetCustomAttribute<System.Reflection.AssemblyProductAttribute>()?.Product ?? "Unknown Application";
+        var assembly = Assembly.GetExecutingAssembly();
+        var product = assembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? "Unknown Application";
         // If the assembly has no product or version, fixed fallback text is used, so the label is
         // never null.
         var version = assembly.GetName().Version?.ToString() ?? "1.0.0.0";
         ApplicationVersion = $"{product} Ver.{version}";
         
-        var copyrightAttr = assembly.GetCustomAttribute<System.Reflection.AssemblyCopyrightAttribute>();
+        var copyrightAttr = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>();
         Copyright = copyrightAttr?.Copyright ?? "© EVSATOR Corporation";
     }
 }
