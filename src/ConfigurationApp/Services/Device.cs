@@ -67,7 +67,7 @@ public class Device : IDevice
     /// <summary>
     /// SDI ANCデータ重畳機能有効/無効コマンドのプロパティ
     /// </summary>
-    private readonly CommandUsage _sdiAncDidEnable = new(0xFF15, 0x0002);
+    private readonly CommandUsage _sdiAncDidEnableCommand = new(0xFF15, 0x0002);
 
     private readonly CommandUsage _sdiCurrentAncCheckCommand = new(0xFF15, 0x0003);
     private readonly CommandUsage _sdiInputEqualizerCommand = new(0xFF15, 0x0004);
@@ -243,7 +243,7 @@ public class Device : IDevice
     {
         try
         {
-            var data = _mctrl.GetFeatureArray(Handle, _sdiAncDidEnable);
+            var data = _mctrl.GetFeatureArray(Handle, _sdiAncDidEnableCommand);
 
             return ParseSdiAncDidEnable(data);
         }
@@ -263,7 +263,7 @@ public class Device : IDevice
         try
         {
             var data = new byte[] { (byte)(enable ? 0x01 : 0x00) };
-            _mctrl.SetFeatureArray(Handle, _sdiAncDidEnable, data);
+            _mctrl.SetFeatureArray(Handle, _sdiAncDidEnableCommand, data);
         }
         catch (MctrlException)
         {
