@@ -13,7 +13,7 @@ public interface IDeviceService
     /// This also writes the ID-addition flag and equalizer setting, whereas WriteAncDataAsync
     /// writes only the ancillary identity data.
     /// </summary>
-    Task<bool> WriteDataAsync(byte did, byte sdid, string deviceId, string deviceName, bool EnableIdAddition, bool SdiInputEqualizer);
+    Task<bool> WriteDataAsync(byte did, byte sdid, string deviceId, string deviceName, bool enableIdAddition, bool sdiInputEqualizer);
     
     Task<bool> WriteAncDataAsync(byte did, byte sdid, string deviceId, string deviceName);
 
